@@ -106,7 +106,7 @@ namespace ME_Game_Servers_Blocker.Services
                     notification.Id = int.Parse(idMatch.Groups[1].Value);
 
                 // تحسين استخراج العنوان والرسالة لمعالجة النصوص العربية
-                var titleMatch = Regex.Match(json, @"""title"":\s*""([^""]+)""", RegexOptions.Multiline);
+                var titleMatch = Regex.Match(json, @"""title"":\s*""((?:[^""\\]|\\.)+)""", RegexOptions.Multiline);
                 if (titleMatch.Success)
                 {
                     var title = titleMatch.Groups[1].Value;
