@@ -123,7 +123,7 @@ namespace ME_Game_Servers_Blocker.ViewModels
                     // Recovers the display name from the rule name built in AddNewGame, e.g.
                     // "Block Valorant ME Server by Callelor" gives "Valorant", shown as
                     // "VALORANT".
-                    var gameName = ruleName.Replace("Block ", "").Replace(" ME Server by Callelor", "");
+                    var gameName = System.Text.RegularExpressions.Regex.Replace(ruleName, "^Block (.*) ME Server by Callelor$", "$1");
                     var iconPath = _iconConfigService.GetIconPath(ruleName);
                     
                     var loadedGame = new GameModel(_firewallService)
