@@ -100,7 +100,7 @@ namespace ME_Game_Servers_Blocker.Dialogs
         {
             try
             {
-                var icon = System.Drawing.Icon.ExtractAssociatedIcon(exePath);
+                using var icon = System.Drawing.Icon.ExtractAssociatedIcon(exePath);
                 if (icon == null) return null;
 
                 string appDataDir = System.IO.Path.Combine(
